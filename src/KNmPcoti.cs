@@ -61,9 +61,8 @@ namespace KNmPcotiBD
         /// Rebuilds the channel from the stored endpoint values and replays the last login input,
         /// because a new channel is a new session (the contract requires sessions) and the server
         /// does not know it yet. Set_Appserver must run before ProgramLogin so the login goes over
-        /// the new channel. A result of 1 means the login failed and becomes a COMException. A lost
-        /// connection during this login returns 0, so no exception is thrown here and the caller's
-        /// retry goes ahead.
+        /// the new channel. A result of 1 means the login failed, also through a lost connection,
+        /// and becomes a COMException, so the caller does not retry on a session with no login.
         /// </summary>
         private void InicializaServer()
         {
@@ -74,12 +73,16 @@ namespace KNmPcotiBD
 
         /// <summary>
         /// Stores both values so that InicializaServer can rebuild the channel later. Each call
-        /// replaces the current channel with a new one.
+        /// replaces the current channel with a new one, and aborts the old one.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+
+            // The old channel may have failed, so it is aborted and not closed.
+            if (com != null)
+                ((IClientChannel)com).Abort();
 
             // Every operation in this class goes through the channel created here. Calling any of
             // them before Set_Appserver fails on a null channel.
@@ -90,8 +93,8 @@ namespace KNmPcotiBD
 
         #region Midas.IAppServer members
         /// <summary>
-        /// Applies the delta on the server. Lost connections and timeouts reconnect, log in again
-        /// and retry once.
+        /// Applies the delta on the server. Lost connections reconnect, log in again and retry once.
+        /// A timeout reconnects and logs in again, but is not retried.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -120,15 +123,11 @@ namespace KNmPcotiBD
                 else
                     return result1;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
-                // ErrorCount and OwnerData are overwritten by the retried call.
+                // The server may have applied the delta before the timeout, so it is not sent again.
                 InicializaServer();
-                object result1 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out  ErrorCount, ref  OwnerData);
-                if (result1 == null)
-                    return DBNull.Value;
-                else
-                    return result1;
+                throw new COMException(e.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -371,18 +370,17 @@ namespace KNmPcotiBD
             }
             catch (CommunicationException e)
             {
-                // A transport failure is not reported as failure: the method returns 0, p_data_out
-                // is 0 and the exception text goes into p_txtError. InicializaServer therefore
-                // treats it as a successful login.
+                // A transport failure is a failed login: the method returns 1, p_data_out is 0 and
+                // the exception text goes into p_txtError.
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException e)
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (Exception e)
             {
@@ -604,14 +602,11 @@ namespace KNmPcotiBD
                 pDataOUT = l_pDataOut;
                 return r;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
+                // The server may have run the SQL before the timeout, so it is not sent again.
                 InicializaServer();
-                object[] l_pDataIN = (object[])pDataIN;
-                object[] l_pDataOut;
-                var r = com.EjecutarSQL(l_pDataIN, out l_pDataOut, out pStError);
-                pDataOUT = l_pDataOut;
-                return r;
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

@@ -89,6 +89,10 @@ namespace KNmPcotiBD.Tests
         {
             Assert.Equal(1, kNmPcoti.ProgramLogin(new object[] { "" }, out dataOut, out error));
             Assert.Equal("Usuario requerido", error);
+            // A lost connection is a failed login too, with the transport's text.
+            RestartHost();
+            Assert.Equal(1, kNmPcoti.ProgramLogin(new object[] { "ana" }, out dataOut, out error));
+            Assert.NotEmpty(error);
         }
 
         [Fact]
@@ -237,13 +241,28 @@ namespace KNmPcotiBD.Tests
         {
             Login();
             RestartHost();
-            Assert.Equal(1, kNmPcoti.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
-            RestartHost();
             object parameters = new object[] { "10" };
             int recsOut;
             Assert.Equal("P|cmd|10", kNmPcoti.AS_GetRecords("P", -1, out recsOut, 0, "cmd", ref parameters, ref ownerData));
             RestartHost();
             var e = Assert.Throws<COMException>(() => kNmPcoti.Generic(new object[] { "a" }, out dataOut));
+            Assert.EndsWith(Inactividad, e.Message);
+        }
+
+        // Mono reports a lost connection as a timeout. The server may have done a timed-out write,
+        // so it is reported and not sent again, and the next call goes over a new session.
+        [Fact]
+        public void TimedOutWritesAreNotSentAgain()
+        {
+            Login();
+            RestartHost();
+            COMException e = null;
+            Assert.DoesNotContain("EjecutarSQL", Printed(() => e = Assert.Throws<COMException>(() => kNmPcoti.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error))));
+            Assert.EndsWith(Inactividad, e.Message);
+            Assert.Equal(1, kNmPcoti.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
+            RestartHost();
+            int errorCount;
+            Assert.DoesNotContain("AS_ApplyUpdates", Printed(() => e = Assert.Throws<COMException>(() => kNmPcoti.AS_ApplyUpdates("P", "delta", 0, out errorCount, ref ownerData))));
             Assert.EndsWith(Inactividad, e.Message);
         }
     }

@@ -15,7 +15,7 @@ namespace KNmPcotiBD
     [Guid("855B8490-3638-46EB-8EDF-6C21F80A2B0A")]
     public interface IKNmPcoti
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string server, string port);
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 
@@ -49,8 +49,8 @@ namespace KNmPcotiBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_server;
+        private string g_port;
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public KNmPcoti()
@@ -66,19 +66,19 @@ namespace KNmPcotiBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
 
         /// <summary>
-        /// Stores both values so that InicializaServer can rebuild the channel later. Each call
-        /// replaces the current channel with a new one, and aborts the old one.
+        /// Stores the server and port so that InicializaServer can rebuild the channel later. Each
+        /// call replaces the current channel with a new one, and aborts the old one.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string server, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_server = server;
+            g_port = port;
 
             // The old channel may have failed, so it is aborted and not closed.
             if (com != null)
@@ -86,8 +86,7 @@ namespace KNmPcotiBD
 
             // Every operation in this class goes through the channel created here. Calling any of
             // them before Set_Appserver fails on a null channel.
-            var sericeWrapper = new ServiceWrapper<IKNmPcotiWCF>(valueA, valueB);
-            com = sericeWrapper.Channel;
+            com = new ServiceWrapper<IKNmPcotiWCF>(server, port).Channel;
 
         }  
 

@@ -99,13 +99,13 @@ namespace KNmPcotiBD
         {
             try
             {
-                object result1 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out  ErrorCount, ref  OwnerData);
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out  ErrorCount, ref  OwnerData);
                 // COM clients expect a variant, so a null result is returned as DBNull rather than
                 // as a null reference.
-                if (result1 == null)
+                if (result == null)
                     return DBNull.Value;
                 else
-                    return result1;
+                    return result;
             }
             catch (FaultException e)
             {
@@ -116,11 +116,11 @@ namespace KNmPcotiBD
                 // Retried only once. An exception thrown inside this catch block is not handled by
                 // the later catches, so it reaches COM without being wrapped.
                 InicializaServer();
-                object result1 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out  ErrorCount, ref  OwnerData);
-                if (result1 == null)
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out  ErrorCount, ref  OwnerData);
+                if (result == null)
                     return DBNull.Value;
                 else
-                    return result1;
+                    return result;
             }
             catch (TimeoutException e)
             {
@@ -160,11 +160,11 @@ namespace KNmPcotiBD
 
             try
             {
-                object result1 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref l_Params, ref OwnerData);
+                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref l_Params, ref OwnerData);
                 // The caller always gets an empty string back in Params, not the array the service
                 // returned through l_Params.
                 Params = "";
-                return result1;
+                return result;
             }
             catch (FaultException e)
             {
@@ -173,16 +173,16 @@ namespace KNmPcotiBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object result1 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref l_Params, ref OwnerData);
+                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref l_Params, ref OwnerData);
                 Params = "";
-                return result1;
+                return result;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object result1 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref l_Params, ref OwnerData);
+                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref l_Params, ref OwnerData);
                 Params = "";
-                return result1;
+                return result;
             }
             catch (Exception e)
             {

@@ -628,7 +628,7 @@ namespace KNmPcotiBD
             {
                 // Calling Close on a faulted channel throws, so a faulted channel is aborted
                 // instead.
-                if ((((IClientChannel)com).State == CommunicationState.Faulted))
+                if (((IClientChannel)com).State == CommunicationState.Faulted)
                     ((IClientChannel)com).Abort();
                 else
                     ((IClientChannel)com).Close();

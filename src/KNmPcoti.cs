@@ -92,8 +92,8 @@ namespace KNmPcotiBD
 
         #region Midas.IAppServer members
         /// <summary>
-        /// Applies the delta on the server. Lost connections reconnect, log in again and retry once.
-        /// A timeout reconnects and logs in again, but is not retried.
+        /// Applies the delta on the server. Lost connections reconnect, log in again and retry
+        /// once. A timeout reconnects and logs in again, but is not retried.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -124,7 +124,8 @@ namespace KNmPcotiBD
             }
             catch (TimeoutException e)
             {
-                // The server may have applied the delta before the timeout, so it is not sent again.
+                // The server may have applied the delta before the timeout, so it is not sent
+                // again.
                 InicializaServer();
                 throw new COMException(e.GetType().FullName + Message);
             }
